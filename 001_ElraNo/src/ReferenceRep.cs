@@ -627,11 +627,12 @@ namespace ElraNo
                         }
                         sTr = sTr + t;
                     }
-                    // choose color of largest face
-                    if (numTri >= numTriMax)
+                    // choose color of largest face; a face without a colour node keeps the
+                    // colour so far (for example a material's)
+                    XmlNode ObjFaceColor = objFace.SelectSingleNode("./*[local-name()='SurfaceAttributes']/*[local-name()='Color']");
+                    if (numTri >= numTriMax && ObjFaceColor != null)
                     {
                         numTriMax = numTri;
-                        XmlNode ObjFaceColor = objFace.SelectSingleNode("./*[local-name()='SurfaceAttributes']/*[local-name()='Color']");
                         this.msColor = this.ReadColor(ObjFaceColor);
                     }
                 }
