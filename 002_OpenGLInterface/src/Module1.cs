@@ -6,18 +6,18 @@ namespace OpenGLInterface
 	/// <summary>
 	/// Opaque handle types of Windows: a device context and an OpenGL rendering context.
 	/// </summary>
-	public struct HDC__
+	internal struct HDC__
 	{
 		public int unused;
 	}
 
-	public struct HGLRC__
+	internal struct HGLRC__
 	{
 		public int unused;
 	}
 
 	[StructLayout(LayoutKind.Sequential)]
-	public struct PIXELFORMATDESCRIPTOR
+	internal struct PIXELFORMATDESCRIPTOR
 	{
 		public ushort nSize;
 		public ushort nVersion;
