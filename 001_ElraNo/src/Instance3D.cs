@@ -112,7 +112,8 @@ namespace ElraNo
                 modelFile.WriteLine("\\\"aNr\\\":1,\\");
                 modelFile.WriteLine("\\\"eNm\\\":\\\"cmp" + Name + "_" + ID.ToString() + "\\\",\\");
                 modelFile.WriteLine("\\\"col\\\":[1.0,1.0,0.0,1.0],\\");
-                modelFile.WriteLine("\\\"bVis\\\":1\\");
+                // A comma follows only when the children block comes next.
+                modelFile.WriteLine("\\\"bVis\\\":1" + (mRef3D.ListInst3D.Count > 0 ? "," : "") + "\\");
 
                 // Children are written nested under "ents" by recursion through the referenced
                 // part, so a cyclic reference would recurse without end.
@@ -129,6 +130,7 @@ namespace ElraNo
             }
             catch (Exception)
             {
+                iErrOut = -1;
             }
             return iErrOut;
         }
@@ -159,6 +161,7 @@ namespace ElraNo
             }
             catch (Exception)
             {
+                iErrOut = -1;
             }
             return iErrOut;
         }
@@ -352,7 +355,8 @@ namespace ElraNo
             }
             catch (Exception)
             {
-                sRet = "";
+                // Thrown on, so ComputeBoundingBox collapses the box to the origin.
+                throw;
             }
             return sRet;
         }

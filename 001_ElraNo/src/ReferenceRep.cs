@@ -214,6 +214,8 @@ namespace ElraNo
                 return "";
             }
             XmlNodeList ObjReps = xmlDoc.SelectNodes("//*[local-name()='Rep']/*[local-name()='Rep' and 'PolygonalRepType'=@*[local-name()='type']]");
+            // A material's colour, kept to be set again after the face pass below.
+            string sMaterialColor = "";
             if (ObjReps.Count > 0)
             {
                 swRes.WriteLine("{\\\"clNm\\\":\\\"tPl\\\",\\");
@@ -268,10 +270,11 @@ namespace ElraNo
                                 if (bExportMaterials)
                                 {
                                     // The colour is written straight into msColor. It overrides
-                                    // the colour taken from the faces, because the face pass comes
-                                    // later only for geometry, and ReadTriangles sets msColor
-                                    // again.
+                                    // the colour taken from the faces: ReadTriangles sets msColor
+                                    // again in the later face pass, so it is kept and set back
+                                    // after that pass.
                                     this.GetMaterialProperties(sMatPath, sMatId, out this.msColor);
+                                    sMaterialColor = this.msColor;
                                 }
                             }
                             // Only the first "id" attribute of the first material application is
@@ -370,7 +373,8 @@ namespace ElraNo
                     }
             
                     // Every Rep except the last gets a trailing comma. This lets the next Rep's
-                    // values be appended straight into the same JSON array.
+                    // values be appended straight into the same JSON array; when the last Reps
+                    // have no faces, the comma left is removed after the loop.
                     if (iReps < ObjReps.Count - 1)
                     {
                         bigString = bigString + sTFaces + ",";
@@ -419,9 +423,21 @@ namespace ElraNo
                     numVerts = numVerts + ntrIndex;
                 }
             }
+            bigString = bigString.TrimEnd(',');
+            bigVertices = bigVertices.TrimEnd(',');
+            bigNormals = bigNormals.TrimEnd(',');
+            bigUVCoords = bigUVCoords.TrimEnd(',');
+            if (sMaterialColor != "")
+            {
+                this.msColor = sMaterialColor;
+            }
             if (ObjReps.Count > 0)
             {
-                this.GetBoundary(bigVertices);
+                // Reps that hold only edges give no vertices and so no boundary.
+                if (bigVertices != "")
+                {
+                    this.GetBoundary(bigVertices);
+                }
                 // With every comma stripped, a UV string that is still empty had no coordinates at
                 // all. Only when coordinates exist is the texture shader chosen.
                 string sTest = bigUVCoords.Replace(",", "");
@@ -458,8 +474,8 @@ namespace ElraNo
                 swRes.WriteLine("]},\\");
             }
 
-            // Persist triangulation
-            if (bPersistTriangulation)
+            // Persist triangulation; a part without faces has no triangles to keep.
+            if (bPersistTriangulation && bigString != "")
             {
                 NumberFormatInfo provider = new NumberFormatInfo();
                 provider.NumberDecimalSeparator = ".";

@@ -78,19 +78,20 @@ namespace ElraNo
 				//finds the node that says "this is the root node" and initializes the mTop (top instance in ModelStructure) Instance3D
                 this.mTop = ReadTop(objXMLTopDoc);
                 // The link steps depend on all four dictionaries being filled first, since each
-                // one looks up ids across them; a missing id throws KeyNotFoundException and the
-                // catch abandons the rest of that loop, not just the one entry.
+                // one looks up ids across them; an instance whose reference id was not read is
+                // left unlinked, and the loop goes on with the next one.
                 ReadListInst3DToRef3D();
                 ReadInst3DToRef3D();
                 ReadRef3DToInst3D();
                 ReadRefRepToRef3D();
                 // Runs only after the reads and link steps above, so that every instance already
-                // has its Ref3D and the top instance can walk the linked tree; if any earlier step
-                // threw, mTop may be null and this call is swallowed by the catch below.
+                // has its Ref3D and the top instance can walk the linked tree; if ReadTop failed,
+                // mTop is null and this call throws on to the caller.
                 this.mTop.ComputeAbsPosMatrices();
             }
             catch (System.Exception excep)
             {
+                throw;
             }
         }
 
@@ -115,8 +116,9 @@ namespace ElraNo
           }
           catch (System.Exception excep)
           {
+            iFaceRet = -1;
           }
-          // iFaceRet is never changed, so this always returns 0.
+          // 0 when every representation was read, -1 when one of them threw.
           return iFaceRet;
         }
 
@@ -181,6 +183,7 @@ namespace ElraNo
           }
           catch (System.Exception excep)
           {
+              iRet = -1;
           }
           return iRet;
         }
@@ -292,7 +295,7 @@ namespace ElraNo
                 {
                     // An AggregatedBy of 0 marks an instance with no parent, such as the top one,
                     // so it joins no child list.
-                    if (kvp.Value.AggregatedBy != 0)
+                    if (kvp.Value.AggregatedBy != 0 && mliRef3D.ContainsKey(kvp.Value.AggregatedBy))
                     {
                         mliRef3D[kvp.Value.AggregatedBy].ListInst3D.Add(kvp.Value);
                     }
@@ -309,7 +312,7 @@ namespace ElraNo
           {
               foreach (KeyValuePair<Int32, Instance3D> kvp in mliInst3D)
               {
-                  if (kvp.Value.InstanceOf != 0)
+                  if (kvp.Value.InstanceOf != 0 && mliRef3D.ContainsKey(kvp.Value.InstanceOf))
                   {
                       // When several instances point to the same reference, the last one
                       // enumerated wins, so Inst3D holds just one of them.
@@ -328,7 +331,7 @@ namespace ElraNo
             {
                 foreach (KeyValuePair<Int32, Instance3D> kvp in mliInst3D)
                 {
-                    if (kvp.Value.InstanceOf != 0)
+                    if (kvp.Value.InstanceOf != 0 && mliRef3D.ContainsKey(kvp.Value.InstanceOf))
                     {
                         kvp.Value.Ref3D = mliRef3D[kvp.Value.InstanceOf];
                     }

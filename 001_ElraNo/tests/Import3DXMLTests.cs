@@ -170,6 +170,15 @@ namespace ElraNo.Tests
             Import3DXML objImport = Import(Files(RepFile(Rep(ColouredFace, Square), Rep("<Face triangles=\"0 1 2\"/>", "0 0 5,1 0 5,1 1 5"))));
             Assert.Contains("\"nrTr\":3,\"tR\":[0,1,2,0,2,3,4,5,6],\"vA\":[0,0,0,20,0,0,20,10,0,0,10,0,0,0,5,1,0,5,1,1,5],", WebModel(objImport));
             Assert.Equal(5.0, objImport.ConvertTree().Root.Ref.ListInst[0].Ref.Faces[0].Vertices[2].P1.Z);
+            // A last Rep with edges only adds nothing to the merged lists.
+            string sModel = WebModel(Import(Files(RepFile(Rep(ColouredFace, Square), Rep("<Face triangles=\"0 1 2\"/>", "0 0 5,1 0 5,1 1 5"), Rep("", "0 0 9")))));
+            Assert.Contains("\"nrTr\":3,\"tR\":[0,1,2,0,2,3,4,5,6],\"vA\":[0,0,0,20,0,0,20,10,0,0,10,0,0,0,5,1,0,5,1,1,5],", sModel);
+        }
+
+        [Fact]
+        public void APartWithoutPolygonalRepsKeepsAnEmptyTemplate()
+        {
+            Assert.Contains("{\"clNm\":\"tPl\",\"tpNm\":\"Part_2\",\"mNm\":\"Part_2\",\"ents\":[]},", WebModel(Import(Files(RepFile()))));
         }
 
         [Fact]
@@ -204,10 +213,12 @@ namespace ElraNo.Tests
         }
 
         [Fact]
-        public void WithoutTextureTheMaterialDiffuseColourIsTakenForFacesWithoutColour()
+        public void WithoutTextureTheMaterialDiffuseColourIsTaken()
         {
             string sModel = WebModel(Import(MaterialFiles("<Face triangles=\"0 1 2\"/><Face triangles=\"0 2 3\"/>", false)));
             Assert.Contains("\"col\":[0.8,0.1,0.1],\"shNm\":\"Color3D\",\"comp\":\"none\",\"nrTr\":2,\"tR\":[0,1,2,0,2,3],", sModel);
+            // The material's colour also wins over a face's own colour.
+            Assert.Contains("\"col\":[0.8,0.1,0.1],\"shNm\":\"Color3D\",", WebModel(Import(MaterialFiles(ColouredFace, false))));
             Assert.False(Directory.Exists(Path.Combine(msDir, "CaltanorBitmaps")));
         }
 

@@ -21,8 +21,8 @@ namespace OpenGLInterface
 			// This resets whichever matrix is current, which must be the modelview; ResizeGLWindow
 			// leaves it selected.
 			Module1.glLoadIdentity();
-			//Set perspective, must be done after clearing.
-			Module1.gluLookAt(0.0, 0.0, dDiag * 2.0, (dRight - dLeft) * 0.5, (dTop - dBottom) * 0.5, (dZNear - dZFar) * 0.5, 0.0, 1.0, 0.0);
+			//Set perspective, must be done after clearing. The camera looks at the centre of the bounds.
+			Module1.gluLookAt(0.0, 0.0, dDiag * 2.0, (dRight + dLeft) * 0.5, (dTop + dBottom) * 0.5, (dZNear + dZFar) * 0.5, 0.0, 1.0, 0.0);
 			if (!mbTransparentBackground)
 			{
 				DrawBackground();
@@ -46,11 +46,11 @@ namespace OpenGLInterface
 			}
 			Module1.glMatrixMode(5888u);
 			Module1.glLoadIdentity();
-			// Only exactly 1 gets this shift, so other non-zero values get perspective with no
-			// translation.
+			// Only exactly 1 gets this shift, which moves the scene back by half the far distance,
+			// in front of the camera; other non-zero values get perspective with no translation.
 			if (iPerspective == 1)
 			{
-				Module1.glTranslatef(0f, 0f, (float)(dZFar*0.5));
+				Module1.glTranslatef(0f, 0f, (float)(-dZFar*0.5));
 			}
 			if (!mbTransparentBackground)
 			{
@@ -123,6 +123,8 @@ namespace OpenGLInterface
 		public void Cleanup()
 		{
 			Module1.wglDeleteContext(mhglrc);
+			// Cleared, so Dispose does not delete the context a second time.
+			mhglrc = null;
 		}
 
 		public void SetCurrentContext()
@@ -260,6 +262,10 @@ namespace OpenGLInterface
 		}
 		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
+			if (mhglrc != null)
+			{
+				Cleanup();
+			}
 		}
 
 		public void Dispose()
