@@ -5,8 +5,8 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 bash scripts/install-deps.sh imagemagick
-dotnet build -v q 002_OpenGLInterface/example/OpenGLExample.csproj
-exe=002_OpenGLInterface/example/bin/Debug/net48/OpenGLExample.exe
+dotnet build -v q OpenGLInterface/example/OpenGLExample.csproj
+exe=OpenGLInterface/example/bin/Debug/net48/OpenGLExample.exe
 if [ -n "${DISPLAY:-}" ]; then
   exec mono "$exe"
 fi
