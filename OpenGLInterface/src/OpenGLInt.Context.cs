@@ -12,7 +12,7 @@ namespace OpenGLInterface
 		/// <summary>
 		/// Opens an OpenGL rendering context on the control's window and makes it current.
 		/// </summary>
-		public OpenGLInt(Control objControl, [MarshalAs(UnmanagedType.U1)] bool bTransparentBackground)
+		public OpenGLInt(Control objControl, bool bTransparentBackground)
 		{
 			mbTransparentBackground = bTransparentBackground;
 			colTextures = new Dictionary<string, uint>();

@@ -42,7 +42,7 @@ namespace OpenGLInterface
 			}
 			else
 			{
-				Module1.gluPerspective(45.0, (double)(float)iWidth/(double)(float)iHeight, 0.1f, 100.0);
+				Module1.gluPerspective(45.0, (double)iWidth/iHeight, 0.1f, 100.0);
 			}
 			Module1.glMatrixMode(5888u);
 			Module1.glLoadIdentity();
@@ -60,21 +60,15 @@ namespace OpenGLInterface
 
 		public void ResizeGLWindow(int iWidth, int iHeight, double dDiag)
 		{
-			int num;
 			// A zero height would divide by zero in the aspect ratio below, so it is clamped to 1.
-			if (iHeight != 0)
+			if (iHeight == 0)
 			{
-				num = iHeight;
+				iHeight = 1;
 			}
-			else
-			{
-				num = 1;
-			}
-			iHeight = num;
 			Module1.glViewport(0, 0, iWidth, iHeight);
 			Module1.glMatrixMode(5889u);		//5889 = GL_PROJECTION
 			Module1.glLoadIdentity();
-			Module1.gluPerspective(45.0, (double)(float)iWidth/(double)(float)iHeight, 1.0, dDiag*4.0);
+			Module1.gluPerspective(45.0, (double)iWidth/iHeight, 1.0, dDiag*4.0);
 			Module1.glMatrixMode(5888u);		//5888 = GL_MODELVIEW
 			Module1.glLoadIdentity();
 		}
@@ -136,7 +130,7 @@ namespace OpenGLInterface
 		{
 			Module1.SwapBuffers(mhDC);
 		}
-		public int DrawDLFace(string strName, int iElementID, double dColR, double dColG, double dColB, string sTextureKey, Dictionary<string, Bitmap> objBitmap, int iSelectionMode, List<DLTriang> alVertices, List<DLTriang> alNormals, List<DLTriang> alTexCoords, [MarshalAs(UnmanagedType.U1)] bool bSelected)
+		public int DrawDLFace(string strName, int iElementID, double dColR, double dColG, double dColB, string sTextureKey, Dictionary<string, Bitmap> objBitmap, int iSelectionMode, List<DLTriang> alVertices, List<DLTriang> alNormals, List<DLTriang> alTexCoords, bool bSelected)
 		{
 			// In selection mode only the element ID is loaded for picking, and colour and texture
 			// are skipped.
@@ -152,7 +146,7 @@ namespace OpenGLInterface
 					if (sTextureKey.Length > 0)
 					{
 						//Texture
-						Module1.glBindTexture(3553u, GetGLTexture(sTextureKey, (Bitmap)objBitmap[sTextureKey]));
+						Module1.glBindTexture(3553u, GetGLTexture(sTextureKey, objBitmap[sTextureKey]));
 					}
 					else
 					{
@@ -167,34 +161,28 @@ namespace OpenGLInterface
 			}
 			//Tri faces
 			Module1.glBegin(4u);
-			int num = 0;
 			// alNormals must have at least as many entries as alVertices, and so must alTexCoords
 			// when textured. Each entry is indexed in step with the vertex list.
-			if (0 < alVertices.Count)
+			for (int iTriangle = 0; iTriangle < alVertices.Count; iTriangle++)
 			{
-				do
+				if (sTextureKey.Length > 0)
 				{
-					if (sTextureKey.Length > 0)
-					{
-						Module1.glTexCoord2f((float)alTexCoords[num].P1.X, (float)alTexCoords[num].P1.Y);
-					}
-					Module1.glNormal3f((float)alNormals[num].P1.X, (float)alNormals[num].P1.Y, (float)alNormals[num].P1.Z);
-					Module1.glVertex3f((float)alVertices[num].P1.X, (float)alVertices[num].P1.Y, (float)alVertices[num].P1.Z);
-					if (sTextureKey.Length > 0)
-					{
-						Module1.glTexCoord2f((float)alTexCoords[num].P2.X, (float)alTexCoords[num].P2.Y);
-					}
-					Module1.glNormal3f((float)alNormals[num].P2.X, (float)alNormals[num].P2.Y, (float)alNormals[num].P2.Z);
-					Module1.glVertex3f((float)alVertices[num].P2.X, (float)alVertices[num].P2.Y, (float)alVertices[num].P2.Z);
-					if (sTextureKey.Length > 0)
-					{
-						Module1.glTexCoord2f((float)alTexCoords[num].P3.X, (float)alTexCoords[num].P3.Y);
-					}
-					Module1.glNormal3f((float)alNormals[num].P3.X, (float)alNormals[num].P3.Y, (float)alNormals[num].P3.Z);
-					Module1.glVertex3f((float)alVertices[num].P3.X, (float)alVertices[num].P3.Y, (float)alVertices[num].P3.Z);
-					num++;
+					Module1.glTexCoord2f((float)alTexCoords[iTriangle].P1.X, (float)alTexCoords[iTriangle].P1.Y);
 				}
-				while (num < alVertices.Count);
+				Module1.glNormal3f((float)alNormals[iTriangle].P1.X, (float)alNormals[iTriangle].P1.Y, (float)alNormals[iTriangle].P1.Z);
+				Module1.glVertex3f((float)alVertices[iTriangle].P1.X, (float)alVertices[iTriangle].P1.Y, (float)alVertices[iTriangle].P1.Z);
+				if (sTextureKey.Length > 0)
+				{
+					Module1.glTexCoord2f((float)alTexCoords[iTriangle].P2.X, (float)alTexCoords[iTriangle].P2.Y);
+				}
+				Module1.glNormal3f((float)alNormals[iTriangle].P2.X, (float)alNormals[iTriangle].P2.Y, (float)alNormals[iTriangle].P2.Z);
+				Module1.glVertex3f((float)alVertices[iTriangle].P2.X, (float)alVertices[iTriangle].P2.Y, (float)alVertices[iTriangle].P2.Z);
+				if (sTextureKey.Length > 0)
+				{
+					Module1.glTexCoord2f((float)alTexCoords[iTriangle].P3.X, (float)alTexCoords[iTriangle].P3.Y);
+				}
+				Module1.glNormal3f((float)alNormals[iTriangle].P3.X, (float)alNormals[iTriangle].P3.Y, (float)alNormals[iTriangle].P3.Z);
+				Module1.glVertex3f((float)alVertices[iTriangle].P3.X, (float)alVertices[iTriangle].P3.Y, (float)alVertices[iTriangle].P3.Z);
 			}
 			Module1.glEnd();
 			if (sTextureKey.Length > 0)
@@ -205,21 +193,15 @@ namespace OpenGLInterface
 			return 1;
 		}
 
-		public int DrawDLEdge(string strName, int iElementID, int iSelectionMode, List<DLLine> alVertices, [MarshalAs(UnmanagedType.U1)] bool bSelected)
+		public int DrawDLEdge(string strName, int iElementID, int iSelectionMode, List<DLLine> alVertices, bool bSelected)
 		{
 			// Edges are always white; the selection arguments are not used.
 			Module1.glColor3f(1f, 1f, 1f);
 			Module1.glBegin(1u);
-			int num = 0;
-			if (0 < alVertices.Count)
+			for (int iLine = 0; iLine < alVertices.Count; iLine++)
 			{
-				do
-				{
-					Module1.glVertex3f((float)alVertices[num].P1.X, (float)alVertices[num].P1.Y, (float)alVertices[num].P1.Z);
-					Module1.glVertex3f((float)alVertices[num].P2.X, (float)alVertices[num].P2.Y, (float)alVertices[num].P2.Z);
-					num++;
-				}
-				while (num < alVertices.Count);
+				Module1.glVertex3f((float)alVertices[iLine].P1.X, (float)alVertices[iLine].P1.Y, (float)alVertices[iLine].P1.Z);
+				Module1.glVertex3f((float)alVertices[iLine].P2.X, (float)alVertices[iLine].P2.Y, (float)alVertices[iLine].P2.Z);
 			}
 			Module1.glEnd();
 			return 1;
@@ -232,17 +214,17 @@ namespace OpenGLInterface
 
 		public void RotateX(int iValue)
 		{
-			Module1.glRotated((double)iValue, 1.0, 0.0, 0.0);
+			Module1.glRotated(iValue, 1.0, 0.0, 0.0);
 		}
 
 		public void RotateY(int iValue)
 		{
-			Module1.glRotated((double)iValue, 0.0, 1.0, 0.0);
+			Module1.glRotated(iValue, 0.0, 1.0, 0.0);
 		}
 
 		public void RotateZ(int iValue)
 		{
-			Module1.glRotated((double)iValue, 0.0, 0.0, 1.0);
+			Module1.glRotated(iValue, 0.0, 0.0, 1.0);
 		}
 
 		public void Scale(double dX, double dY, double dZ)
@@ -260,7 +242,7 @@ namespace OpenGLInterface
 			Module1.glRotated(dRotateZ, 0.0, 0.0, 1.0);
 			Module1.glScaled(dScaleX, dScaleY, dScaleZ);
 		}
-		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if (mhglrc != null)
 			{
