@@ -19,8 +19,8 @@ namespace ElraNo
         Dictionary<Int32, InstanceRep> mliInstRep;
         Dictionary<Int32, Reference3D> mliRef3D;
         Dictionary<Int32, ReferenceRep> mliRefRep;
-        double[] msllP = {0, 0, 0};
-        double[] msurP = {0, 0, 0};
+        double[] mdllP = {0, 0, 0};
+        double[] mdurP = {0, 0, 0};
         BackgroundWorker mProgressBar;
 
         public Dictionary<Int32, Instance3D> Inst3DDict
@@ -160,8 +160,8 @@ namespace ElraNo
               modelFile.WriteLine("\\\"ver\\\":\\\"1.0\\\",\\");
               modelFile.WriteLine("\\\"ct\\\":\\\"full\\\",\\");
               modelFile.WriteLine("\\\"mNm\\\":\\\"" + this.mTop.Name + "\\\",\\");
-              modelFile.WriteLine("\\\"llP\\\":[" + this.msllP[0].ToString(objNfi) + "," + this.msllP[1].ToString(objNfi) + "," + this.msllP[2].ToString(objNfi) + "],\\");
-              modelFile.WriteLine("\\\"urP\\\":[" + this.msurP[0].ToString(objNfi) + "," + this.msurP[1].ToString(objNfi) + "," + this.msurP[2].ToString(objNfi) + "],\\");
+              modelFile.WriteLine("\\\"llP\\\":[" + this.mdllP[0].ToString(objNfi) + "," + this.mdllP[1].ToString(objNfi) + "," + this.mdllP[2].ToString(objNfi) + "],\\");
+              modelFile.WriteLine("\\\"urP\\\":[" + this.mdurP[0].ToString(objNfi) + "," + this.mdurP[1].ToString(objNfi) + "," + this.mdurP[2].ToString(objNfi) + "],\\");
               // The entity list is left open here; later writers append to it, and closing it is
               // left to the caller.
               modelFile.WriteLine("\\\"ents\\\":[\\");
@@ -576,29 +576,29 @@ namespace ElraNo
                 // The running box starts at 0,0,0 for both corners, so the result always contains
                 // the origin; an instance at -5..10 gives llP x -5 and urP x 10, but one at 4..10
                 // still gives llP x 0.
-                if (dllPx < msllP[0])
+                if (dllPx < mdllP[0])
                 {
-                    msllP[0] = dllPx;
+                    mdllP[0] = dllPx;
                 }
-                if (dllPy < msllP[1])
+                if (dllPy < mdllP[1])
                 {
-                    msllP[1] = dllPy;
+                    mdllP[1] = dllPy;
                 }
-                if (dllPz < msllP[2])
+                if (dllPz < mdllP[2])
                 {
-                    msllP[2] = dllPz;
+                    mdllP[2] = dllPz;
                 }
-                if (durPx > msurP[0])
+                if (durPx > mdurP[0])
                 {
-                    msurP[0] = durPx;
+                    mdurP[0] = durPx;
                 }
-                if (durPy > msurP[1])
+                if (durPy > mdurP[1])
                 {
-                    msurP[1] = durPy;
+                    mdurP[1] = durPy;
                 }
-                if (durPz > msurP[2])
+                if (durPz > mdurP[2])
                 {
-                    msurP[2] = durPz;
+                    mdurP[2] = durPz;
                 }
             }
             catch (System.Exception excep)
