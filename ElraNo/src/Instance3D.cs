@@ -92,9 +92,9 @@ namespace ElraNo
         {
             int iErrOut = 0;
             msTranslation = ComputeTranslation();
-            // This local hides the field, so the field keeps its previous value here, unlike in
+            // The angles go to a local, so the field keeps its previous value here, unlike in
             // WriteAsSingleComponent.
-            string msEulerAngles = ComputeEulerAngles();
+            string sEulerAngles = ComputeEulerAngles();
             // now write the instance nodes
             try
             {
@@ -107,7 +107,7 @@ namespace ElraNo
                 // This writer emits a fixed placeholder box instead of the computed corners.
                 modelFile.WriteLine("\\\"llP\\\":[0.0,0.0,0.0],\\"); // lower left point
                 modelFile.WriteLine("\\\"urP\\\":[10.0,10.0,10.0],\\"); // upper right point
-                modelFile.WriteLine("\\\"elA\\\":[" + msEulerAngles + "],\\");
+                modelFile.WriteLine("\\\"elA\\\":[" + sEulerAngles + "],\\");
                 modelFile.WriteLine("\\\"org\\\":[" + msTranslation + "],\\");
                 modelFile.WriteLine("\\\"aNr\\\":1,\\");
                 modelFile.WriteLine("\\\"eNm\\\":\\\"cmp" + Name + "_" + ID.ToString() + "\\\",\\");
@@ -199,14 +199,13 @@ namespace ElraNo
                 NumberFormatInfo nfi = new NumberFormatInfo();
                 nfi.NumberDecimalSeparator = ".";
                 string[] arrRelMat = msRelativeMatrix.Split(' ');
-                double[] arrRot = new double[9];
+                double[] R = new double[9];
                 for (int i = 0; i < 9; i++)
                 {
                     // Rounding to 5 places snaps tiny noise such as 1e-17 to zero, so the singular
                     // branch below can be reached.
-                    arrRot[i] = Math.Round(Convert.ToDouble(arrRelMat[i], nfi), 5);
+                    R[i] = Math.Round(Convert.ToDouble(arrRelMat[i], nfi), 5);
                 }
-                double[] R = arrRot;
                 // sy is the length of the first row's xy part; it is zero only when the first row
                 // points along the axis.
                 double sy = Math.Sqrt(R[0] * R[0] + R[1] * R[1]);
@@ -342,11 +341,10 @@ namespace ElraNo
                 }
                 // Row-vector convention of Matrix3D: the last row holds the translation, so point
                 // (1,0,0) with offset (5,0,0) and identity rotation becomes (6,0,0).
-                double[] arrAbsPos = mMatAbsPos;
-                Matrix3D m3dAbsPos = new Matrix3D(arrAbsPos[0], arrAbsPos[1], arrAbsPos[2], 0.0,
-                    arrAbsPos[3], arrAbsPos[4], arrAbsPos[5], 0.0,
-                    arrAbsPos[6], arrAbsPos[7], arrAbsPos[8], 0.0,
-                    arrAbsPos[9], arrAbsPos[10], arrAbsPos[11], 1.0);
+                Matrix3D m3dAbsPos = new Matrix3D(mMatAbsPos[0], mMatAbsPos[1], mMatAbsPos[2], 0.0,
+                    mMatAbsPos[3], mMatAbsPos[4], mMatAbsPos[5], 0.0,
+                    mMatAbsPos[6], mMatAbsPos[7], mMatAbsPos[8], 0.0,
+                    mMatAbsPos[9], mMatAbsPos[10], mMatAbsPos[11], 1.0);
                 Point3D pointIn = new Point3D(arrPointNr[0], arrPointNr[1], arrPointNr[2]);
                 Point3D pointOut = m3dAbsPos.Transform(pointIn);
                 sRet = pointOut.X.ToString(nfi) + "," +
@@ -383,22 +381,19 @@ namespace ElraNo
                 // Swaps per axis; e.g. (1,-1,2) and (-1,1,-2) become (-1,-1,-2) and (1,1,2).
                 if (x1 > x2)
                 {
-                    double x3 = 0;
-                    x3 = x2;
+                    double x3 = x2;
                     x2 = x1;
                     x1 = x3;
                 }
                 if (y1 > y2)
                 {
-                    double y3 = 0;
-                    y3 = y2;
+                    double y3 = y2;
                     y2 = y1;
                     y1 = y3;
                 }
                 if (z1 > z2)
                 {
-                    double z3 = 0;
-                    z3 = z2;
+                    double z3 = z2;
                     z2 = z1;
                     z1 = z3;
                 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.IO;
 using System.Windows.Media.Media3D;
-using matrix = System.Windows.Media.Media3D.Matrix3D;
 using System.Windows.Forms;
 using System.Xml;
 using System.Globalization;
@@ -449,7 +448,7 @@ namespace ElraNo
                 swRes.WriteLine("\\\"col\\\":[" + this.msColor + "],\\");
                 // The shader name and the "tA" array below must follow the same test, or the
                 // entity would name a texture shader without UVs.
-                if (sTest != "" &bUseTextures && msTexture != "")
+                if (sTest != "" && bUseTextures && msTexture != "")
                 {
                     swRes.WriteLine("\\\"shNm\\\":\\\"Texture3D\\\",\\");
                     swRes.WriteLine("\\\"tEx\\\":\\\"" + this.msTexture + "\\\",\\");
@@ -462,7 +461,7 @@ namespace ElraNo
                 swRes.WriteLine("\\\"nrTr\\\":" + numTriangles.ToString() + ",\\");
                 swRes.WriteLine("\\\"tR\\\":[" + bigString + "],\\");
                 swRes.WriteLine("\\\"vA\\\":[" + bigVertices + "],\\");
-                if (sTest != "" && msTexture != "" & bUseTextures)
+                if (sTest != "" && msTexture != "" && bUseTextures)
                 {
                     swRes.WriteLine("\\\"nA\\\":[" + bigNormals + "],\\");
                     swRes.WriteLine("\\\"tA\\\":[" + bigUVCoords + "]}\\");
@@ -591,7 +590,6 @@ namespace ElraNo
                             // Several strips or fans in one attribute are separated by commas.
                             // Indices within one strip or fan are separated by spaces.
                             string[] s = objFace.Attributes[iAttr].Value.Split(',');
-                            t = "";
                             for (int i = 0; i < s.Length; i++)
                             {
                                 string[] r = s[i].Split(' ');
@@ -611,7 +609,6 @@ namespace ElraNo
                         }else if(objFace.Attributes[iAttr].Name == "fans")
                         {
                             string[] s = objFace.Attributes[iAttr].Value.Split(',');
-                            t = "";
                             for (int i = 0; i < s.Length; i++)
                             {
                                 string[] r = s[i].Split(' ');
@@ -834,9 +831,9 @@ namespace ElraNo
                 XmlNode ObjMatRef = xmlDoc.SelectSingleNode("//*[local-name()='CATMaterialRef']/*[local-name()='CATMatReference' and '" + sMaterialId + "'=@*[local-name()='id']]");
                 string sMaterial = ObjMatRef.Attributes["name"].Value;
                 XmlNode ObjMatRefDomain = xmlDoc.SelectSingleNode("//*[local-name()='CATMaterialRef']/*[local-name()='MaterialDomain' and '" + ObjMatRef.InnerText + "_Rendering'=@*[local-name()='name']]");
-                string sMatRendCatja = ObjMatRefDomain.Attributes["associatedFile"].Value;
-                sMatRendCatja = sMatRendCatja.Replace("urn:3DXML:", "");
-                string sMatRenPath = ms3DXMLExtractedPath + "\\" + sMatRendCatja;
+                string sMatRenFile = ObjMatRefDomain.Attributes["associatedFile"].Value;
+                sMatRenFile = sMatRenFile.Replace("urn:3DXML:", "");
+                string sMatRenPath = ms3DXMLExtractedPath + "\\" + sMatRenFile;
                 XmlDocument xmlDocMatRen = new XmlDocument();
                 xmlDocMatRen.XmlResolver = null;
                 xmlDocMatRen.Load(sMatRenPath);
